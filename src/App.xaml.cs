@@ -1,7 +1,5 @@
 using ApiNexoDodatki;
-using InsERT.Moria.DaneDomyslne;
 using InsERT.Moria.Sfera;
-using InsERT.Moria.Wyszukiwacz.Narzedzia;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -977,7 +977,8 @@ namespace Nexo_Importer
                         {
                             if (prePozycja.VatZW_WartoscNetto != null)
                             {
-                                pozycja.Netto = PobierzWartoscPrecyzja2(prePozycja.VatZW_WartoscNetto.Value);
+                                if (!czyObca)
+                                    pozycja.Netto = PobierzWartoscPrecyzja2(prePozycja.VatZW_WartoscNetto.Value);
                                 pozycja.NettoWWalucie = PobierzWartoscPrecyzja2(prePozycja.VatZW_WartoscNetto.Value);
                             }
 
@@ -990,7 +991,8 @@ namespace Nexo_Importer
 
                             if (prePozycja.VatZW_WartoscBrutto != null)
                             {
-                                pozycja.Brutto = PobierzWartoscPrecyzja2(prePozycja.VatZW_WartoscBrutto.Value);
+                                if (!czyObca)
+                                    pozycja.Brutto = PobierzWartoscPrecyzja2(prePozycja.VatZW_WartoscBrutto.Value);
                                 pozycja.BruttoWWalucie = PobierzWartoscPrecyzja2(prePozycja.VatZW_WartoscBrutto.Value);
                             }
                         }
@@ -1425,7 +1427,7 @@ namespace Nexo_Importer
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-
+            Hyperlink_RequestNavigate(sender, new RequestNavigateEventArgs(instrukcjaLink.NavigateUri, null));
         }
 
         private void UI_Zapisz()

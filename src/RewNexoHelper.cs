@@ -940,9 +940,7 @@ namespace Nexo_Importer
                     {
                         if (!string.IsNullOrWhiteSpace(wartosc))
                         {
-                            // The && binds tighter than ||, so a match by name is accepted even
-                            // for an inactive transaction.
-                            InsERT.Moria.ModelDanych.TransakcjaVAT transakcja = sfera.PodajObiektTypu<InsERT.Moria.EwidencjaVAT.ITransakcjeVAT>().Dane.Wszystkie().Where(x => x.Aktywna && x.Symbol.ToLower() == wartosc.Trim().ToLower() || x.Nazwa.ToLower() == wartosc.Trim().ToLower()).FirstOrDefault();
+                            InsERT.Moria.ModelDanych.TransakcjaVAT transakcja = sfera.PodajObiektTypu<InsERT.Moria.EwidencjaVAT.ITransakcjeVAT>().Dane.Wszystkie().Where(x => x.Aktywna && (x.Symbol.ToLower() == wartosc.Trim().ToLower() || x.Nazwa.ToLower() == wartosc.Trim().ToLower())).FirstOrDefault();
                             if (transakcja != null)
                             {
                                 zapisEwidVat.Dane.DaneDodatkowe.Transakcja = transakcja;
@@ -1252,8 +1250,7 @@ namespace Nexo_Importer
                         {
                             string tempwart = wartosc;
                             wartosc = wartosc.ToLower().Trim();
-                            // As with Transakcja, an inactive currency still matches by its name.
-                            Waluta wal = walutyManager.Dane.Wszystkie().FirstOrDefault(x => x.Aktywna && x.Symbol.ToLower() == wartosc || x.Nazwa.ToLower() == wartosc);
+                            Waluta wal = walutyManager.Dane.Wszystkie().FirstOrDefault(x => x.Aktywna && (x.Symbol.ToLower() == wartosc || x.Nazwa.ToLower() == wartosc));
                             if (wal != null)
                             {
                                 zapisEwidVat.Dane.Waluta = wal;
