@@ -37,7 +37,7 @@ namespace Nexo_Importer
         public static int Program;
         public static string LoginNexo;
         public static string HasloNexo;
-        public static bool Autentykacja = true;
+        public static bool Autentykacja;
         public static string BazaUser;
         public static string BazaPassword;
     }

@@ -76,6 +76,11 @@ namespace InsERT.Moria.Klienci
 {
     public interface IMojaFirma { Podmiot Dane { get; } }
 
+    internal class MojaFirma : IMojaFirma
+    {
+        public Podmiot Dane { get; set; }
+    }
+
     public interface IPodmioty
     {
         ZbiorDanych<Podmiot> Dane { get; }
@@ -91,25 +96,22 @@ namespace InsERT.Moria.Klienci
         bool Zapisz();
     }
 
-    internal class Podmioty : Slownik<Podmiot>, IPodmioty, IMojaFirma
+    internal class Podmioty : Slownik<Podmiot>, IPodmioty
     {
         private readonly PodmiotNexo podmiotNexo;
+        private readonly IMojaFirma mojaFirma;
         private readonly Panstwo panstwoDomyslne;
 
-        internal Podmioty(PodmiotNexo podmiotNexo, Podmiot mojaFirma, Panstwo panstwoDomyslne)
+        internal Podmioty(PodmiotNexo podmiotNexo, IMojaFirma mojaFirma, Panstwo panstwoDomyslne)
         {
             this.podmiotNexo = podmiotNexo;
+            this.mojaFirma = mojaFirma;
             this.panstwoDomyslne = panstwoDomyslne;
-            MojaFirma = mojaFirma;
         }
-
-        private Podmiot MojaFirma { get; }
-
-        Podmiot IMojaFirma.Dane { get { return MojaFirma; } }
 
         public IMojaFirma ZnajdzMojaFirme()
         {
-            return this;
+            return mojaFirma;
         }
 
         public IPodmiot UtworzFirme()

@@ -207,7 +207,7 @@ namespace InsERT.Moria.Sfera
             Managery[typeof(IRejestryVAT)] = rejestry;
             Managery[typeof(IKategorieKsiegowe)] = kategorie;
             Managery[typeof(IRodzajeKontaktu)] = new RodzajeKontaktu();
-            Managery[typeof(IPodmioty)] = new Podmioty(this, mojaFirma, panstwa.Dane.Lista[0]);
+            Managery[typeof(IPodmioty)] = new Podmioty(this, new MojaFirma { Dane = mojaFirma }, panstwa.Dane.Lista[0]);
             Managery[typeof(IZapisyWEwidencjiVAT)] = new ZapisyWEwidencjiVAT(this, stawki, waluty.Dane.Lista[0]);
         }
     }
