@@ -169,34 +169,49 @@ namespace InsERT.Moria.Sfera
             Nazwa = nazwa;
 
             var panstwa = new Panstwa();
-            foreach (var p in new[] { "Polska|PL", "Niemcy|DE", "Czechy|CZ", "Francja|FR", "Ukraina|" })
+            panstwa.Dane.Lista.AddRange(new[]
             {
-                panstwa.Dane.Lista.Add(new Panstwo { Nazwa = p.Split('|')[0], KodPanstwaUE = p.Split('|')[1] });
-            }
+                new Panstwo { Nazwa = "Polska", KodPanstwaUE = "PL" },
+                new Panstwo { Nazwa = "Niemcy", KodPanstwaUE = "DE" },
+                new Panstwo { Nazwa = "Czechy", KodPanstwaUE = "CZ" },
+                new Panstwo { Nazwa = "Francja", KodPanstwaUE = "FR" },
+                new Panstwo { Nazwa = "Ukraina" },
+            });
             var stawki = new StawkiVat();
-            foreach (var s in new[] { "23|23%", "8|8%", "5|5%", "0|0%", "7|7%", "zw|zwolniona", "nieop.|nie podlega" })
+            stawki.Dane.Lista.AddRange(new[]
             {
-                stawki.Dane.Lista.Add(new StawkaVat { Id = Guid.NewGuid(), Symbol = s.Split('|')[0], Nazwa = s.Split('|')[1] });
-            }
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "23", Nazwa = "23%" },
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "8", Nazwa = "8%" },
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "5", Nazwa = "5%" },
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "0", Nazwa = "0%" },
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "7", Nazwa = "7%" },
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "zw", Nazwa = "zwolniona" },
+                new StawkaVat { Id = Guid.NewGuid(), Symbol = "nieop.", Nazwa = "nie podlega" },
+            });
             var waluty = new InsERT.Moria.Waluty.Waluty();
-            foreach (var w in new[] { "PLN|złoty polski|1", "EUR|euro|1", "USD|dolar amerykański|1", "DEM|marka niemiecka|0" })
+            waluty.Dane.Lista.AddRange(new[]
             {
-                waluty.Dane.Lista.Add(new Waluta { Symbol = w.Split('|')[0], Nazwa = w.Split('|')[1], Aktywna = w.Split('|')[2] == "1" });
-            }
+                new Waluta { Symbol = "PLN", Nazwa = "złoty polski", Aktywna = true },
+                new Waluta { Symbol = "EUR", Nazwa = "euro", Aktywna = true },
+                new Waluta { Symbol = "USD", Nazwa = "dolar amerykański", Aktywna = true },
+                new Waluta { Symbol = "DEM", Nazwa = "marka niemiecka" },
+            });
             var transakcje = new TransakcjeVAT();
-            foreach (var t in new[] { "KR|krajowa|1", "WDT|wewnątrzwspólnotowa dostawa towarów|1", "WNT|wewnątrzwspólnotowe nabycie towarów|1", "EXP|eksport towarów|1", "ARCH|archiwalna|0" })
+            transakcje.Dane.Lista.AddRange(new[]
             {
-                transakcje.Dane.Lista.Add(new TransakcjaVAT { Symbol = t.Split('|')[0], Nazwa = t.Split('|')[1], Aktywna = t.Split('|')[2] == "1" });
-            }
+                new TransakcjaVAT { Symbol = "KR", Nazwa = "krajowa", Aktywna = true },
+                new TransakcjaVAT { Symbol = "WDT", Nazwa = "wewnątrzwspólnotowa dostawa towarów", Aktywna = true },
+                new TransakcjaVAT { Symbol = "WNT", Nazwa = "wewnątrzwspólnotowe nabycie towarów", Aktywna = true },
+                new TransakcjaVAT { Symbol = "EXP", Nazwa = "eksport towarów", Aktywna = true },
+                new TransakcjaVAT { Symbol = "ARCH", Nazwa = "archiwalna" },
+            });
             var rejestry = new RejestryVAT();
-            foreach (var r in new[] { "RS|rejestr sprzedaży", "RZ|rejestr zakupów" })
-            {
-                rejestry.Dane.Lista.Add(new RejestrVAT { Symbol = r.Split('|')[0], Nazwa = r.Split('|')[1] });
-            }
+            rejestry.Dane.Lista.Add(new RejestrVAT { Symbol = "RS", Nazwa = "rejestr sprzedaży" });
+            rejestry.Dane.Lista.Add(new RejestrVAT { Symbol = "RZ", Nazwa = "rejestr zakupów" });
             var kategorie = new KategorieKsiegowe();
-            foreach (var k in new[] { "Przychody ze sprzedaży", "Koszty działalności", "Zakup towarów" })
+            foreach (string nazwaKategorii in new[] { "Przychody ze sprzedaży", "Koszty działalności", "Zakup towarów" })
             {
-                kategorie.Dane.Lista.Add(new KategoriaKsiegowa { Nazwa = k });
+                kategorie.Dane.Lista.Add(new KategoriaKsiegowa { Nazwa = nazwaKategorii });
             }
             var mojaFirma = new Podmiot { NazwaSkrocona = "Moja firma", NIP = "1112223344", PanstwoRejestracji = panstwa.Dane.Lista[0] };
 
