@@ -90,10 +90,10 @@ namespace Nexo_Importer
             {
                 try
                 {
-                    // Versions are compared as integers with the dots removed: "1.2.3" becomes
-                    // 123. Any parse failure is swallowed and the label keeps its default colour.
-                    int wersja = int.Parse(UstawieniaGlobalne.Wersja.Replace(".", ""));
-                    int nowa = int.Parse(UstawieniaGlobalne.InfoOWersji[0].Replace(".", ""));
+                    // Versions are compared part by part, so "1.2.10" is newer than "1.2.9".
+                    // Any parse failure is swallowed and the label keeps its default colour.
+                    Version wersja = new Version(UstawieniaGlobalne.Wersja);
+                    Version nowa = new Version(UstawieniaGlobalne.InfoOWersji[0]);
 
                     if (nowa == wersja)
                         labelWersja.Foreground = Brushes.DarkGreen;
@@ -187,7 +187,7 @@ namespace Nexo_Importer
 
         private async Task Zaladuj()
         {
-            await Task.Run(() =>
+            await Dispatcher.InvokeAsync(() =>
             {
                 webBrowser.Navigate(UstawieniaGlobalne.PromoLink);
             });
@@ -361,6 +361,8 @@ namespace Nexo_Importer
                 // mixed-type columns as text.
                 stConnectionString = "Provider=Microsoft.Jet.OleDb.4.0; data source=" + source + "; Extended Properties=\"Excel 8.0;HDR=YES;IMEX=1\"";
 
+                if (excelConn != null)
+                    excelConn.Dispose();
                 excelConn = new System.Data.OleDb.OleDbConnection(stConnectionString);
                 excelConn.Open();
 
@@ -387,6 +389,8 @@ namespace Nexo_Importer
             }
             catch (Exception ex)
             {
+                if (excelConn != null)
+                    excelConn.Close();
                 if (wyswietlajMessageBox)
                     MessageBox.Show(ex.Message);
             }
@@ -1239,6 +1243,12 @@ namespace Nexo_Importer
             string path;
             string text = "";
 
+            if (wiersze == null || wiersze.Count == 0)
+            {
+                MessageBox.Show("Musisz wczytać plik, który chce importować");
+                return;
+            }
+
             for(int i = 0; i < wiersze.Count(); i++)
             {
                  text += "\"" +  wiersze.ElementAt(i).schemat.WybranePole + "\";";
@@ -1412,9 +1422,10 @@ namespace Nexo_Importer
             if (webBrowser != null)
             {
                 e.Cancel = true; 
-                // A new browser window is cancelled and the link from the status text is opened in
-                // the default handler instead.
-                Process.Start(webBrowser.StatusText);
+                // A new browser window is cancelled and an http(s) link from the status text is
+                // opened in the default browser instead.
+                if (Uri.TryCreate(webBrowser.StatusText, UriKind.Absolute, out Uri link) && (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps))
+                    Process.Start(link.AbsoluteUri);
             }
         }
         

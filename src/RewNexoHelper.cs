@@ -179,6 +179,7 @@ namespace Nexo_Importer
                     {
                         // An unknown country stops the whole creation, and nothing is saved
                         // because Zapisz has not run yet.
+                        managerPodmiotu.Dispose();
                         throw new Exception("Nie znaleziono państwa o nazwie \"" + preKh.Panstwo + "\"");
                     }
                 }
@@ -233,6 +234,7 @@ namespace Nexo_Importer
                     // returns them as the exception text.
                     managerPodmiotu.WypiszBledy();
                     Exception ex = new Exception(Rozszerzenia.getBledy());
+                    managerPodmiotu.Dispose();
                     throw ex;
                 }
             }
@@ -899,7 +901,7 @@ namespace Nexo_Importer
                             // the matching words show. The code is copied to every position
                             // already present, so positions added after this column keep their own
                             // value.
-                            if (wartosc == "i" || wartosc == "inwestycyjne" || wartosc == "inwestycje" || wartosc == "sprzedaż")
+                            if (wartosc == "i" || wartosc == "inwestycyjne" || wartosc == "inwestycje")
                             {
                                 zapisEwidVat.Dane.DaneDodatkowe.RodzajZakupu = 1;
                                 foreach (var pozycja in zapisEwidVat.Dane.Pozycje)
@@ -1107,7 +1109,7 @@ namespace Nexo_Importer
                     {
                         try
                         {
-                            wartosc = wartosc.Replace(" ", "").Trim().ToUpper();
+                            wartosc = wartosc.Trim().ToUpper().Replace("GTU ", "GTU");
                             if (wartosc == "BRAK" || wartosc == "NULL")
                             {
                                 zapisEwidVat.Dane.GrupaTowarowIUslugJPK = null;
