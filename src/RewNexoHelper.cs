@@ -615,57 +615,57 @@ namespace Nexo_Importer
             try
             {
                 InsERT.Moria.Klienci.IPodmioty managerKh = sfera.PodajObiektTypu<InsERT.Moria.Klienci.IPodmioty>();
-                InsERT.Moria.Klienci.IPodmiot managerKh2 = managerKh.Znajdz(istniejacy);
+                InsERT.Moria.Klienci.IPodmiot managerPodmiotu = managerKh.Znajdz(istniejacy);
 
                 if (!string.IsNullOrWhiteSpace(noweDane.Nazwa))
                 {
-                    managerKh2.Dane.NazwaSkrocona = noweDane.Nazwa;
+                    managerPodmiotu.Dane.NazwaSkrocona = noweDane.Nazwa;
                 }
                 if (!string.IsNullOrWhiteSpace(noweDane.NIP))
                 {
-                    managerKh2.Dane.NIP = noweDane.NIP;
+                    managerPodmiotu.Dane.NIP = noweDane.NIP;
                 }
                 if (!string.IsNullOrWhiteSpace(noweDane.Ulica))
                 {
                     // An entity may have no primary address. One is created before the first
                     // address field is written, and the later fields reuse it.
-                    if (managerKh2.Dane.AdresPodstawowy == null)
+                    if (managerPodmiotu.Dane.AdresPodstawowy == null)
                     {
-                        managerKh2.DodajAdres();
+                        managerPodmiotu.DodajAdres();
                     }
-                    managerKh2.Dane.AdresPodstawowy.Szczegoly.Ulica = noweDane.Ulica;
+                    managerPodmiotu.Dane.AdresPodstawowy.Szczegoly.Ulica = noweDane.Ulica;
                 }
                 if (!string.IsNullOrWhiteSpace(noweDane.NrDomu))
                 {
-                    if (managerKh2.Dane.AdresPodstawowy == null)
+                    if (managerPodmiotu.Dane.AdresPodstawowy == null)
                     {
-                        managerKh2.DodajAdres();
+                        managerPodmiotu.DodajAdres();
                     }
-                    managerKh2.Dane.AdresPodstawowy.Szczegoly.NrDomu = noweDane.NrDomu;
+                    managerPodmiotu.Dane.AdresPodstawowy.Szczegoly.NrDomu = noweDane.NrDomu;
                 }
                 if (!string.IsNullOrWhiteSpace(noweDane.NrLokalu))
                 {
-                    if (managerKh2.Dane.AdresPodstawowy == null)
+                    if (managerPodmiotu.Dane.AdresPodstawowy == null)
                     {
-                        managerKh2.DodajAdres();
+                        managerPodmiotu.DodajAdres();
                     }
-                    managerKh2.Dane.AdresPodstawowy.Szczegoly.NrLokalu = noweDane.NrLokalu;
+                    managerPodmiotu.Dane.AdresPodstawowy.Szczegoly.NrLokalu = noweDane.NrLokalu;
                 }
                 if (!string.IsNullOrWhiteSpace(noweDane.KodPocztowy))
                 {
-                    if (managerKh2.Dane.AdresPodstawowy == null)
+                    if (managerPodmiotu.Dane.AdresPodstawowy == null)
                     {
-                        managerKh2.DodajAdres();
+                        managerPodmiotu.DodajAdres();
                     }
-                    managerKh2.Dane.AdresPodstawowy.Szczegoly.KodPocztowy = noweDane.KodPocztowy;
+                    managerPodmiotu.Dane.AdresPodstawowy.Szczegoly.KodPocztowy = noweDane.KodPocztowy;
                 }
                 if (!string.IsNullOrWhiteSpace(noweDane.Miejscowosc))
                 {
-                    if (managerKh2.Dane.AdresPodstawowy == null)
+                    if (managerPodmiotu.Dane.AdresPodstawowy == null)
                     {
-                        managerKh2.DodajAdres();
+                        managerPodmiotu.DodajAdres();
                     }
-                    managerKh2.Dane.AdresPodstawowy.Szczegoly.Miejscowosc = noweDane.Miejscowosc;
+                    managerPodmiotu.Dane.AdresPodstawowy.Szczegoly.Miejscowosc = noweDane.Miejscowosc;
                 }
 
                 rodzajeKontaktuManager = sfera.PodajObiektTypu<IRodzajeKontaktu>().DaneDomyslne;
@@ -675,10 +675,10 @@ namespace Nexo_Importer
                     {
                         // Unlike DodajPodmiot, the new contact is not marked as primary, so an
                         // existing primary contact stays as it is.
-                        if(!managerKh2.Dane.Kontakty.Any(x=> x.Wartosc.ToLower() == noweDane.Email.ToLower() && x.Rodzaj.Id == rodzajeKontaktuManager.Email.Id))
+                        if(!managerPodmiotu.Dane.Kontakty.Any(x=> x.Wartosc.ToLower() == noweDane.Email.ToLower() && x.Rodzaj.Id == rodzajeKontaktuManager.Email.Id))
                         {
                             Kontakt kontakt = new Kontakt();
-                            managerKh2.Dane.Kontakty.Add(kontakt);
+                            managerPodmiotu.Dane.Kontakty.Add(kontakt);
                             kontakt.Wartosc = noweDane.Email;
                             kontakt.Rodzaj = rodzajeKontaktuManager.Email;
                         }                      
@@ -693,10 +693,10 @@ namespace Nexo_Importer
                     if (!string.IsNullOrWhiteSpace(noweDane.Telefon))
                     {
                         noweDane.Telefon = noweDane.Telefon.Replace("-", "").Replace(" ", "");
-                        if (!managerKh2.Dane.Kontakty.Any(x => x.Wartosc.ToLower() == noweDane.Telefon.ToLower() && x.Rodzaj.Id == rodzajeKontaktuManager.Telefon.Id))
+                        if (!managerPodmiotu.Dane.Kontakty.Any(x => x.Wartosc.ToLower() == noweDane.Telefon.ToLower() && x.Rodzaj.Id == rodzajeKontaktuManager.Telefon.Id))
                         {
                             Kontakt kontakt = new Kontakt();
-                            managerKh2.Dane.Kontakty.Add(kontakt);
+                            managerPodmiotu.Dane.Kontakty.Add(kontakt);
                             kontakt.Wartosc = noweDane.Telefon;
                             kontakt.Rodzaj = rodzajeKontaktuManager.Telefon;
                         }
@@ -712,7 +712,7 @@ namespace Nexo_Importer
                 {
                     if (!string.IsNullOrWhiteSpace(noweDane.REGON))
                     {
-                        managerKh2.Dane.Firma.REGON = noweDane.REGON;
+                        managerPodmiotu.Dane.Firma.REGON = noweDane.REGON;
                     }
                 }
                 catch (Exception)
@@ -720,22 +720,22 @@ namespace Nexo_Importer
 
                 }
                 
-                if (managerKh2.Zapisz())
+                if (managerPodmiotu.Zapisz())
                 {
-                    int id = managerKh2.Dane.Id;
-                    if(managerKh2 != null)
+                    int id = managerPodmiotu.Dane.Id;
+                    if(managerPodmiotu != null)
                     {
-                        managerKh2.Dispose();
+                        managerPodmiotu.Dispose();
                     }
                     return managerKh.Dane.Wszystkie().FirstOrDefault(x => x.Id == id);
                 }
                 else
                 {
-                    managerKh2.WypiszBledy();
+                    managerPodmiotu.WypiszBledy();
                     string eks = Rozszerzenia.getBledy();
-                    if (managerKh2 != null)
+                    if (managerPodmiotu != null)
                     {
-                        managerKh2.Dispose();
+                        managerPodmiotu.Dispose();
                     }
                     throw new Exception(eks);
                 }
@@ -781,12 +781,12 @@ namespace Nexo_Importer
                     {
                         if (!string.IsNullOrWhiteSpace(wartosc))
                         {
-                            if (DateTime.TryParse(wartosc, out DateTime tempData))
+                            if (DateTime.TryParse(wartosc, out DateTime data))
                             {
                                 // Setting the issue date can reset the cash-method flag, so its
                                 // earlier value is saved and put back.
                                 bool obecnaMetodaKasowa = zapisEwidVat.Dane.MetodaKasowa;
-                                zapisEwidVat.Dane.DataWystawienia = tempData;
+                                zapisEwidVat.Dane.DataWystawienia = data;
                                 zapisEwidVat.Dane.MetodaKasowa = obecnaMetodaKasowa;
                             }
                             else
@@ -805,21 +805,21 @@ namespace Nexo_Importer
                     {
                         if (!string.IsNullOrWhiteSpace(wartosc))
                         {
-                            if (DateTime.TryParse(wartosc, out DateTime tempData))
+                            if (DateTime.TryParse(wartosc, out DateTime data))
                             {
                                 
                                 try //Pod Zakończeniem dostawy kryje się data otrzymania
                                 {
                                     // Each date setter is tried on its own. A setter that rejects
                                     // the date does not block the other one or the import.
-                                    zapisEwidVat.Dane.DataZakonczeniaDostawy = tempData;
+                                    zapisEwidVat.Dane.DataZakonczeniaDostawy = data;
                                 }
                                 catch (Exception)
                                 {
                                 }
                                 try //Pod Data sprzedaży/otrzymania kryje się data wystawienia
                                 {
-                                    zapisEwidVat.Dane.DataSprzedazyOtrzymania = tempData;
+                                    zapisEwidVat.Dane.DataSprzedazyOtrzymania = data;
                                 }
                                 catch (Exception)
                                 {
@@ -843,12 +843,12 @@ namespace Nexo_Importer
                     {
                         if (!string.IsNullOrWhiteSpace(wartosc))
                         {
-                            if (DateTime.TryParse(wartosc, out DateTime tempData))
+                            if (DateTime.TryParse(wartosc, out DateTime data))
                             {
                                 // The minimum and maximum settlement month are both set to the
                                 // same date, which pins the entry to that one month.
-                                zapisEwidVat.Dane.PreviewMinimalnyMiesiacNaliczenia = tempData;
-                                zapisEwidVat.Dane.PreviewMaksymalnyMiesiacNaliczenia = tempData;
+                                zapisEwidVat.Dane.PreviewMinimalnyMiesiacNaliczenia = data;
+                                zapisEwidVat.Dane.PreviewMaksymalnyMiesiacNaliczenia = data;
                             }
                             else
                             {
@@ -1250,7 +1250,7 @@ namespace Nexo_Importer
                     {
                         if (!string.IsNullOrWhiteSpace(wartosc))
                         {
-                            string tempwart = wartosc;
+                            string podanaWartosc = wartosc;
                             wartosc = wartosc.ToLower().Trim();
                             Waluta wal = walutyManager.Dane.Wszystkie().FirstOrDefault(x => x.Aktywna && (x.Symbol.ToLower() == wartosc || x.Nazwa.ToLower() == wartosc));
                             if (wal != null)
@@ -1259,7 +1259,7 @@ namespace Nexo_Importer
                             }
                             else
                             {
-                                throw new Exception("Nie znaleziono waluty o symbolu \"" + tempwart + "\"");
+                                throw new Exception("Nie znaleziono waluty o symbolu \"" + podanaWartosc + "\"");
 
                             }
                         }
