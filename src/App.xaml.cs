@@ -91,8 +91,8 @@ namespace Nexo_Importer
                 UseShellExecute = UseShellExecute,
                 Verb = "runas",
                 Arguments = args,
-                RedirectStandardError = UseShellExecute ? false : true,
-                RedirectStandardOutput = UseShellExecute ? false : true
+                RedirectStandardError = !UseShellExecute,
+                RedirectStandardOutput = !UseShellExecute
             });
 
         }

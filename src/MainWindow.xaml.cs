@@ -209,7 +209,7 @@ namespace Nexo_Importer
 
         private bool czyNipPoprawny(string nip)
         {
-            nip = nip.Replace(" ", "").Replace("-", "").ToString();
+            nip = nip.Replace(" ", "").Replace("-", "");
 
             IMojaFirma mojaFirma = nexoHelper.managerPodmiotow.ZnajdzMojaFirme();
             if (mojaFirma.Dane.NIP.Contains(nip) || mojaFirma.Dane.NIPUE.Contains(nip))
@@ -263,7 +263,7 @@ namespace Nexo_Importer
         {
             // A null sender means a programmatic call from arkuszeCombo_SelectionChanged. In that
             // case error boxes are suppressed and the field list is not generated.
-            bool wyswietlajMessageBox = (sender == null ? false : true);
+            bool wyswietlajMessageBox = sender != null;
 
             try
             {
@@ -355,11 +355,9 @@ namespace Nexo_Importer
 
             try
             {
-                string stConnectionString = null;
-                
                 // HDR=YES takes the first row as column names. IMEX=1 makes the Jet driver read
                 // mixed-type columns as text.
-                stConnectionString = "Provider=Microsoft.Jet.OleDb.4.0; data source=" + source + "; Extended Properties=\"Excel 8.0;HDR=YES;IMEX=1\"";
+                string stConnectionString = "Provider=Microsoft.Jet.OleDb.4.0; data source=" + source + "; Extended Properties=\"Excel 8.0;HDR=YES;IMEX=1\"";
 
                 if (excelConn != null)
                     excelConn.Dispose();
@@ -761,7 +759,7 @@ namespace Nexo_Importer
                     // leave nothing to convert with, so the row fails here with a message naming
                     // the currency and the issue date.
                     bool czyObca = zapisEwidVat.Dane.Waluta.Symbol.ToUpper() != "PLN";
-                    if (czyObca && zapisEwidVat.Dane.DaneDodatkowe.Kurs == (decimal)0.0)
+                    if (czyObca && zapisEwidVat.Dane.DaneDodatkowe.Kurs == 0m)
                         throw new Exception("Braku kursu waluty " + zapisEwidVat.Dane.Waluta.Symbol + " na dzień " + zapisEwidVat.Dane.DataWystawienia.ToShortDateString() + ". Dodaj go do nexo lub użyj pola Waluta-Kurs");
 
 
@@ -1061,7 +1059,7 @@ namespace Nexo_Importer
                 {
                     // An empty or missing name is shown as "(---)" so the report row is never
                     // blank.
-                    if (wynikOperacji.Nazwa == null || (wynikOperacji.Nazwa != null && wynikOperacji.Nazwa == ""))
+                    if (string.IsNullOrEmpty(wynikOperacji.Nazwa))
                         wynikOperacji.Nazwa = "(---)";
 
                     if (zapisEwidVat != null)

@@ -1342,19 +1342,19 @@ namespace Nexo_Importer
                             wartosc = wartosc.Trim().ToUpper();
                             if (wartosc == "BRAK" || wartosc == "NULL")
                             {
-                                ((InsERT.Moria.EwidencjaVAT.IBazowyZapisWEwidencjiVAT)zapisEwidVat).ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.Brak);
+                                zapisEwidVat.ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.Brak);
                             }
                             else if (wartosc == "NIEOPISANY" || wartosc == "NO")
                             {
-                                ((InsERT.Moria.EwidencjaVAT.IBazowyZapisWEwidencjiVAT)zapisEwidVat).ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.Nieopisany);
+                                zapisEwidVat.ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.Nieopisany);
                             }
                             else if (wartosc == "NIE PODLEGA" || wartosc == "NIEPODLEGA" || wartosc == "NP" || wartosc == "NIE PODLEGA KSIEGOWANIU" || wartosc == "NIE PODLEGA KSIĘGOWANIU" || wartosc == "NIEPODLEGAKSIEGOWANIU" || wartosc == "NIEPODLEGAKSIĘGOWANIU")
                             {
-                                ((InsERT.Moria.EwidencjaVAT.IBazowyZapisWEwidencjiVAT)zapisEwidVat).ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.NiePodlegaKsiegowaniu);
+                                zapisEwidVat.ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.NiePodlegaKsiegowaniu);
                             }
                             else if (wartosc == "OPISANY" || wartosc == "O" || wartosc == "OP")
                             {
-                                ((InsERT.Moria.EwidencjaVAT.IBazowyZapisWEwidencjiVAT)zapisEwidVat).ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.Opisany);
+                                zapisEwidVat.ObslugaDokumentuDoKsiegowania.ZmienStatusKsiegowy(InsERT.Moria.DokumentyDoKsiegowania.StatusKsiegowyDokumentuDoKsiegowania.Opisany);
                             }
                             else
                             {
