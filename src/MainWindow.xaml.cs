@@ -1358,8 +1358,6 @@ namespace Nexo_Importer
 
         public DataTable GetDataTableFromCsv(string path, char column, char text, string kodowanie = "utf-8", bool firstRowHeader = true)
         {
-            string folderPath = System.IO.Path.GetDirectoryName(path);
-            string filename = System.IO.Path.GetFileName(path);
             using (GenericParserAdapter parser = new GenericParserAdapter(path))
             {
                 parser.MaxBufferSize = 98000;
